@@ -16,7 +16,7 @@ namespace SOLNOTEC.Devices
   /// </summary>
   public partial class FritzState
   {
-    private const string cUnitType = "@unittype";
+    private const string cUnitType = "etsiunitinfo/unittype";
     private const string cPresent = "present";
     private const string cName = "name";
 
@@ -25,7 +25,7 @@ namespace SOLNOTEC.Devices
     {
       Element = element;
       // The AIN is trimmed; establish makes it the shadow id.
-      Ain = (element.GetAttribute("ain") ?? string.Empty).Trim();
+      Ain = (element.GetAttribute("identifier") ?? string.Empty).Trim();
       Id = element.GetAttribute("id") ?? string.Empty;
       Product = element.GetAttribute("productname") ?? string.Empty;
       Firmware = element.GetAttribute("fwversion") ?? string.Empty;
@@ -83,7 +83,7 @@ namespace SOLNOTEC.Devices
     /// <summary>The unit type, 0 when absent</summary>
     public int UnitType
     {
-      // The path selects the unittype attribute; a missing or non-integer value gives 0, which
+      // The path selects the HAN-FUN unit type node; a missing or non-integer value gives 0, which
       // matches none of the unit types tested in FritzMeasure or FritzSwitch.
       get { return (int)getInt(FritzState.cUnitType).GetValueOrDefault(); }
     }
