@@ -227,16 +227,19 @@ namespace SOLNOTEC.Devices
     private void defaults(XmlElement list)
     {
       if (list == null) return;
-      foreach (XmlElement temp in list.SelectNodes(cDefaultTemperature)) add(temperatures, temp.GetAttribute("value"));
+      foreach (XmlElement temp in list.SelectNodes(cDefaultTemperature))
+      {
+        if (int.TryParse(temp.GetAttribute("value"), out int kelvin)) temperatures.Add(kelvin);
+      }
       foreach (XmlElement color in list.SelectNodes(cDefaultColor))
       {
         if (int.TryParse(color.GetAttribute("hue"), out int hue) && int.TryParse(color.GetAttribute("sat"), out int sat)) colors.Add(new[] { hue, sat });
       }
     }
 
-    private static void add(List<int> values, string text)
+    private string url(string path)
     {
-      if (int.TryParse(text, out int value)) values.Add(value);
+      return "http://" + Address + "/" + path;
     }
 
     private static XmlElement document(string xml)
@@ -256,7 +259,7 @@ namespace SOLNOTEC.Devices
         string path = cSwitchPath + "?switchcmd=" + cmd + "&sid=" + session.Sid + (ain == null ? string.Empty : "&ain=" + Uri.EscapeDataString(ain));
         try
         {
-          using (HttpResponseMessage response = http.GetAsync("http://" + Address + "/" + path).GetAwaiter().GetResult())
+          using (HttpResponseMessage response = http.GetAsync(url(path)).GetAwaiter().GetResult())
           {
             isOnline = true;
             if (response.StatusCode == HttpStatusCode.Forbidden)
@@ -291,11 +294,11 @@ namespace SOLNOTEC.Devices
       log(SOLNOTECLanguage.ByFritz_Login() + user);
       try
       {
-        FritzSession info = FritzSession.parse(http.GetStringAsync("http://" + Address + "/" + FritzSession.cLogin).GetAwaiter().GetResult());
+        FritzSession info = FritzSession.parse(http.GetStringAsync(url(FritzSession.cLogin)).GetAwaiter().GetResult());
         if (info == null || block(info.BlockTime)) return false;
         string answer = FritzSession.response(info.Challenge, password);
-        FritzSession result = FritzSession.parse(http.GetStringAsync("http://" + Address + "/" + FritzSession.cLogin + "&username=" +
-          Uri.EscapeDataString(user ?? string.Empty) + "&response=" + Uri.EscapeDataString(answer)).GetAwaiter().GetResult());
+        FritzSession result = FritzSession.parse(http.GetStringAsync(url(FritzSession.cLogin + "&username=" +
+          Uri.EscapeDataString(user ?? string.Empty) + "&response=" + Uri.EscapeDataString(answer))).GetAwaiter().GetResult());
         isOnline = true;
         if (result == null) return false;
         if (!result.isValid)
