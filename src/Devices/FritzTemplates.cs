@@ -34,7 +34,7 @@ namespace SOLNOTEC.Devices
       set { pending = value; }
     }
 
-    private List<KeyValuePair<string, string>> entries = new List<KeyValuePair<string, string>>();
+    private readonly List<KeyValuePair<string, string>> entries = new List<KeyValuePair<string, string>>();
 
     public int Count { get { lock (entries) return entries.Count; } }
 
@@ -82,7 +82,8 @@ namespace SOLNOTEC.Devices
       lock (entries)
       {
         diff = !templates.Select(i => i.Value).SequenceEqual(entries.Select(i => i.Value));
-        entries = templates;
+        entries.Clear();
+        entries.AddRange(templates);
       }
       return diff;
     }
