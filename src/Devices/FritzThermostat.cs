@@ -93,13 +93,13 @@ namespace SOLNOTEC.Devices
           else if (hkr.Value >= 16L && hkr.Value <= 56L)
             heat.value = hkr.Value / 2d;
         }
-        long? temp = State.getInt(SOLNOTECFritzLibrary.cName_tsoll); // tenths of a degree Celsius
-        long? deprecated = State.getInt(SOLNOTECFritzLibrary.cName_celsius);
+        long? temp = State.getInt(SOLNOTECFritzLibrary.cName_celsius); // tenths of a degree Celsius
+        long? tist = State.getInt(SOLNOTECFritzLibrary.cName_tist);
         if (temp.HasValue) currentTemp = temp.Value / 10d;
-        else if (deprecated.HasValue && deprecated.Value <= 120L) currentTemp = deprecated.Value / 2d;
-        if (temp.HasValue || deprecated.HasValue) hasCurrentTemp = true;
-        if (State.get(SOLNOTECFritzLibrary.cName_windowopenactiv) == SOLNOTECFritzLibrary.cTrue) currentSmart = SOLNOTECFritzLibrary.cBoost;
-        else if (State.get(SOLNOTECFritzLibrary.cName_holidayactive) == SOLNOTECFritzLibrary.cTrue) currentSmart = SOLNOTECFritzLibrary.cHoliday;
+        else if (tist.HasValue && tist.Value <= 120L) currentTemp = tist.Value / 2d;
+        if (temp.HasValue || tist.HasValue) hasCurrentTemp = true;
+        if (State.get(SOLNOTECFritzLibrary.cName_boostactive) == SOLNOTECFritzLibrary.cTrue) currentSmart = SOLNOTECFritzLibrary.cBoost;
+        else if (State.get(SOLNOTECFritzLibrary.cName_windowopenactiv) == SOLNOTECFritzLibrary.cTrue) currentSmart = SOLNOTECFritzLibrary.cHoliday;
         else currentSmart = SOLNOTECFritzLibrary.cNormal;
         setErrorCode(State.getInt(SOLNOTECFritzLibrary.cErrorCode) ?? 0);
       }
@@ -153,18 +153,13 @@ namespace SOLNOTEC.Devices
     public override void sendSmartCommand(string command)
     {
       onConsole?.Invoke(SOLNOTECLanguage.ByFritzDeviceActionString_SentCommandToDevice() + ID + SOLNOTECLanguage.cText_TextCommand() + command + SOLNOTECLanguage.cText_StatusReturn());
-      long endTimestamp;
-      {
-        var end = DateTimeOffset.UtcNow;
-        end = end.AddMinutes(Math.Min(1440, Math.Max(1, boostMinutes)));
-        endTimestamp = end.ToUnixTimeSeconds();
-      }
-      if (command == SOLNOTECFritzLibrary.cBoost) {Owner.command(this, string.Format(SOLNOTECFritzLibrary.cWebFormat_WindowModeBoost, endTimestamp));}
-      else if (command == SOLNOTECFritzLibrary.cHoliday) {Owner.command(this, string.Format(SOLNOTECFritzLibrary.cWebFormat_WindowModeHoliday, endTimestamp));}
+      long endTimestamp = DateTimeOffset.UtcNow.AddMinutes(Math.Min(1440, Math.Max(1, boostMinutes))).ToUnixTimeSeconds();
+      if (command == SOLNOTECFritzLibrary.cBoost) {Owner.command(this, string.Format(SOLNOTECFritzLibrary.cWebFormat_Boost, endTimestamp));}
+      else if (command == SOLNOTECFritzLibrary.cHoliday) {Owner.command(this, string.Format(SOLNOTECFritzLibrary.cWebFormat_WindowOpen, endTimestamp));}
       else if (command == SOLNOTECFritzLibrary.cNormal)
       {
-        if (currentSmart == SOLNOTECFritzLibrary.cBoost) Owner.command(this, SOLNOTECFritzLibrary.cWebFormat_EndWindowModeBoost);
-        if (currentSmart == SOLNOTECFritzLibrary.cHoliday) Owner.command(this, SOLNOTECFritzLibrary.cWebFormat_EndWindowModeHoliday);
+        if (currentSmart == SOLNOTECFritzLibrary.cBoost) Owner.command(this, SOLNOTECFritzLibrary.cWebFormat_EndBoost);
+        if (currentSmart == SOLNOTECFritzLibrary.cHoliday) Owner.command(this, SOLNOTECFritzLibrary.cWebFormat_EndWindowOpen);
       }
       else return;
       currentSmart = command;

@@ -16,20 +16,20 @@ namespace SOLNOTEC.Devices
     /// <summary>Set point in half degrees, 253 off and 254 on</summary>
     public const string cName_hkr_tsoll = "hkr/tsoll";
     /// <summary>Measured temperature in tenths of a degree</summary>
-    public const string cName_tsoll = "temperature/celsius";
+    public const string cName_celsius = "temperature/celsius";
     /// <summary>Measured temperature of the regulator in half degrees</summary>
-    public const string cName_celsius = "hkr/tist";
-    /// <summary>Read as Boost: the flag that cWebFormat_WindowModeBoost sets</summary>
-    public const string cName_windowopenactiv = "hkr/boostactive";
-    /// <summary>Read as Holiday: the flag that cWebFormat_WindowModeHoliday sets</summary>
-    public const string cName_holidayactive = "hkr/windowopenactiv";
+    public const string cName_tist = "hkr/tist";
+    /// <summary>Read as Boost: the flag that cWebFormat_Boost sets</summary>
+    public const string cName_boostactive = "hkr/boostactive";
+    /// <summary>Read as Holiday: the flag that cWebFormat_WindowOpen sets</summary>
+    public const string cName_windowopenactiv = "hkr/windowopenactiv";
     public const string cTrue = "1";
     public const string cErrorCode = "hkr/errorcode";
     public const string cWebFormat_TargetTemperature = "sethkrtsoll&param={0}";
-    public const string cWebFormat_WindowModeBoost = "sethkrboost&endtimestamp={0}";
-    public const string cWebFormat_WindowModeHoliday = "sethkrwindowopen&endtimestamp={0}";
-    public const string cWebFormat_EndWindowModeBoost = "sethkrboost&endtimestamp=0";
-    public const string cWebFormat_EndWindowModeHoliday = "sethkrwindowopen&endtimestamp=0";
+    public const string cWebFormat_Boost = "sethkrboost&endtimestamp={0}";
+    public const string cWebFormat_WindowOpen = "sethkrwindowopen&endtimestamp={0}";
+    public const string cWebFormat_EndBoost = "sethkrboost&endtimestamp=0";
+    public const string cWebFormat_EndWindowOpen = "sethkrwindowopen&endtimestamp=0";
     public const string cEPath_Template = "template";
     public const string cUID = "identifier";
     public const string cName = "name";
