@@ -115,13 +115,13 @@ namespace SOLNOTEC.Devices
         }
         // A bulb that is not dimmable shows 1 whenever it is on, whatever level is reported.
         I = isOn ? isDimmable ? this.max : 1 : 0;
-        string full = State.attribute(FritzState.cLight, FritzState.cColorMode);
+        string colorMode = State.attribute(FritzState.cLight, FritzState.cColorMode);
         long? hue = State.getInt(FritzState.cHue);
         long? saturation = State.getInt(FritzState.cSaturation);
         long? kelvin = State.getInt(FritzState.cKelvin);
         // Hue/saturation mode needs the color-mode attribute to be active and both values to be
         // present; otherwise a Kelvin value, if there is one, updates T.
-        if (isColor && full == FritzState.cActive && hue.HasValue && saturation.HasValue)
+        if (isColor && colorMode == FritzState.cActive && hue.HasValue && saturation.HasValue)
         {
           H = HScale.fromDevice(hue.Value);
           S = SScale.fromDevice(saturation.Value);
@@ -132,7 +132,7 @@ namespace SOLNOTEC.Devices
           T = (int)kelvin.Value;
           // T is stored even while another mode is active. Mode changes to cct only when the
           // attribute names that mode, so a Kelvin reading alone does not leave hsv mode.
-          if (full == FritzState.cModeCCT)
+          if (colorMode == FritzState.cModeCCT)
           {
             Mode = SOLNOTECLightMode.cct;
           }
@@ -272,8 +272,8 @@ namespace SOLNOTEC.Devices
         return;
       }
       // The modulo folds a full turn to 0, so a device hue of 360 is sent as 0.
-      int h = (int)Math.Round((double)HScale.toDevice(this.H)) % 360;
-      int sat = (int)Math.Min(255d, Math.Max(0d, Math.Round((double)SScale.toDevice(this.S))));
+      int h = (int)(HScale.toDevice(this.H) % 360);
+      int sat = (int)Math.Min(255L, Math.Max(0L, SScale.toDevice(this.S)));
       if (fullColor)
       {
         Owner.command(this, string.Format(cHueSatSet, h, sat));

@@ -111,7 +111,7 @@ namespace SOLNOTEC.Devices
           {
             rightName = entry.InnerText.Trim();
           }
-          else if (entry.Name == "Access" && rightName == "HomeAuto" && entry.InnerText.Trim() == "2")
+          else if (entry.Name == "Access" && rightName == cHomeAuto && entry.InnerText.Trim() == "2")
           {
             session.HasHomeAuto = true;
           }
@@ -140,22 +140,22 @@ namespace SOLNOTEC.Devices
     {
       // Example: fields 2, 10000, salt 1, 5000 and salt 2 give 10000 iterations over salt 1 and
       // then 5000 over salt 2.
-      string[] halves = challenge.Split(new[] { '$' });
+      string[] fields = challenge.Split(new[] { '$' });
       // Fields: version, iterations 1, salt 1, iterations 2, salt 2; too few yields an empty response
-      if (halves.Length < 5)
+      if (fields.Length < 5)
       {
         return string.Empty;
       }
-      int square = int.Parse(halves[1], CultureInfo.InvariantCulture);
-      byte[] salt1 = SOLNOTECCopy.FromHex(halves[2]);
-      int linear = int.Parse(halves[3], CultureInfo.InvariantCulture);
-      byte[] salt2 = SOLNOTECCopy.FromHex(halves[4]);
+      int iterations1 = int.Parse(fields[1], CultureInfo.InvariantCulture);
+      byte[] salt1 = SOLNOTECCopy.FromHex(fields[2]);
+      int iterations2 = int.Parse(fields[3], CultureInfo.InvariantCulture);
+      byte[] salt2 = SOLNOTECCopy.FromHex(fields[4]);
       // The 32 bytes from the first derivation are the password input of the second, and only the
       // second result is sent.
-      byte[] square32 = SOLNOTECPbkdf2.sha256(SOLNOTECPbkdf2.sha256(password, salt1, square, 32), salt2, linear, 32);
+      byte[] derived = SOLNOTECPbkdf2.sha256(SOLNOTECPbkdf2.sha256(password, salt1, iterations1, 32), salt2, iterations2, 32);
       // The answer starts with salt 2 as it was received, followed by the delimiter and the
       // derived hex.
-      return halves[4] + cPbkdf2Delimiter + SOLNOTECCopy.ToHex(square32, false, string.Empty).ToLowerInvariant();
+      return fields[4] + cPbkdf2Delimiter + SOLNOTECCopy.ToHex(derived, false, string.Empty).ToLowerInvariant();
     }
 
     /// <summary>MD5 response: challenge, separator and the hex MD5 of the UTF-16-LE bytes of challenge,
