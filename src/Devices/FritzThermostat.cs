@@ -93,7 +93,7 @@ namespace SOLNOTEC.Devices
           else if (hkr.Value >= 16L && hkr.Value <= 56L)
             heat.value = hkr.Value / 2d;
         }
-        long? temp = State.getInt(SOLNOTECFritzLibrary.cName_celsius); // tenths of a degree Celsius
+        long? temp = State.getInt(FritzState.cTemperatureValue); // tenths of a degree Celsius
         long? tist = State.getInt(SOLNOTECFritzLibrary.cName_tist);
         if (temp.HasValue) currentTemp = temp.Value / 10d;
         else if (tist.HasValue && tist.Value <= 120L) currentTemp = tist.Value / 2d;

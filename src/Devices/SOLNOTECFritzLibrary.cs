@@ -15,8 +15,6 @@ namespace SOLNOTEC.Devices
     public const string cHoliday = "Holiday";
     /// <summary>Set point in half degrees, 253 off and 254 on</summary>
     public const string cName_hkr_tsoll = "hkr/tsoll";
-    /// <summary>Measured temperature in tenths of a degree</summary>
-    public const string cName_celsius = "temperature/celsius";
     /// <summary>Measured temperature of the regulator in half degrees</summary>
     public const string cName_tist = "hkr/tist";
     /// <summary>Read as Boost: the flag that cWebFormat_Boost sets</summary>
